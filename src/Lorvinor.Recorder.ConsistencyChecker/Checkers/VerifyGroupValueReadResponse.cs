@@ -16,13 +16,13 @@ internal class VerifyGroupValueReadResponse : IProcessMessage
     
     public void Inspect(KnxMessage message, string? @interface)
     {
-        if (message.Apci == Apci.GroupPropValueRead)
+        if (message.Apci == Apci.GroupValueRead)
         {
             _openReadRequests.Add(Tuple.Create((GroupAddress)message.DestinationAddress, @interface));
             return;
         }
 
-        if (message.Apci == Apci.GroupPropValueResponse)
+        if (message.Apci == Apci.GroupValueResponse)
         {
             var destination = (GroupAddress)message.DestinationAddress;
             _openReadRequests.Remove(Tuple.Create(destination, @interface));
@@ -42,12 +42,12 @@ internal class VerifyGroupValueReadResponse : IProcessMessage
     {
         foreach (var request in _openReadRequests)
         {
-            yield return new AnalysisIssue(AnalysisIssueSeverity.Information, 1, Resources.ConsistencyChecker_NoGroupValueResponse, request.Item1, request.Item2);
+            yield return new AnalysisIssue(AnalysisIssueSeverity.Information, BaseCode + 1, Resources.ConsistencyChecker_NoGroupValueResponse, request.Item1, request.Item2);
         }
 
         foreach(var item in _responders.Where(r => r.Value.Count > 1))
         {
-            yield return new AnalysisIssue(AnalysisIssueSeverity.Information, 1, Resources.ConsistencyChecker_MultipleGroupValueResponses, item.Key, string.Join(", ", item.Value));
+            yield return new AnalysisIssue(AnalysisIssueSeverity.Information, BaseCode + 2, Resources.ConsistencyChecker_MultipleGroupValueResponses, item.Key, string.Join(", ", item.Value));
         }
     }
 }
