@@ -53,7 +53,6 @@ public class ConsistencyCheckerPlugin : IAnalysisPlugin
             var knxMessage = frameEvent.GetMessage(BusmonFrameFormat.Onwire);
             if (knxMessage == null)
                 continue;
-            var apci = knxMessage.Apci;
             foreach (var process in messageProcessors)
             {
                 try
