@@ -21,7 +21,7 @@ public class ConsistencyCheckerPlugin : IAnalysisPlugin
 
         if (projectInformation == null)
         {
-            output.Report(this, new AnalysisIssue(AnalysisIssueSeverity.Hint, 0, Resources.ConsistencyChecker_ChecksWithoutProductData));
+            output.Report(this, new AnalysisIssue(AnalysisIssueSeverity.Hint, 0, Resources.ConsistencyChecker_ChecksWithoutProjectData));
         }
         
         messageProcessors.Add(new VerifyHopCount());

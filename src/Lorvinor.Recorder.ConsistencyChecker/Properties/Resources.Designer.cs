@@ -50,9 +50,9 @@ namespace Lorvinor.Recorder.ConsistencyChecker.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Not all device and group information for plausibility checks is available. Checks are skipped.
         /// </summary>
-        public static string ConsistencyChecker_ChecksWithoutProductData {
+        public static string ConsistencyChecker_ChecksWithoutProjectData {
             get {
-                return ResourceManager.GetString("ConsistencyChecker_ChecksWithoutProductData", resourceCulture);
+                return ResourceManager.GetString("ConsistencyChecker_ChecksWithoutProjectData", resourceCulture);
             }
         }
         
